@@ -1,0 +1,11 @@
+namespace STL2BIN.My
+{
+    [global::Microsoft.VisualBasic.CompilerServices.DesignerGenerated()]
+    internal class MyApplication : global::Microsoft.VisualBasic.ApplicationServices.ConsoleApplicationBase
+    {
+        [global::System.Diagnostics.DebuggerNonUserCode()]
+        public MyApplication() : base(global::Microsoft.VisualBasic.ApplicationServices.AuthenticationMode.Windows)
+        {
+        }
+    }
+}

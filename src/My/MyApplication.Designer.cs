@@ -4,7 +4,7 @@ namespace STL2BIN.My
     internal class MyApplication : global::Microsoft.VisualBasic.ApplicationServices.ConsoleApplicationBase
     {
         [global::System.Diagnostics.DebuggerNonUserCode()]
-        public MyApplication() : base(global::Microsoft.VisualBasic.ApplicationServices.AuthenticationMode.Windows)
+        public MyApplication() : base()
         {
         }
     }

@@ -1,0 +1,17 @@
+namespace STL2BIN.My
+{
+    [global::System.Runtime.CompilerServices.CompilerGenerated()]
+    [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+    internal sealed partial class MySettings : global::System.Configuration.ApplicationSettingsBase
+    {
+        private static MySettings defaultInstance = (MySettings)global::System.Configuration.ApplicationSettingsBase.Synchronized(new MySettings());
+
+        public static MySettings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+    }
+}

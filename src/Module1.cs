@@ -2,6 +2,7 @@ using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml.XPath;
 
@@ -209,7 +210,7 @@ namespace STL2BIN
 
                 int iLastProgressValue = -1;
 
-                char[] cHeader2 = brStlTempRead.ReadChars(80);
+                byte[] cHeader2 = brStlTempRead.ReadBytes(80);
                 // The triangle count is taken from the file as is. The array sizes above depend on
                 // it.
                 int nNumberSurfaces = brStlTempRead.ReadInt32();
@@ -258,6 +259,7 @@ namespace STL2BIN
                     AttrByteCount = brStlTempRead.ReadByte();
                 }
 
+                brStlTempRead.Close();
                 return true;
             }
             catch(EndOfStreamException e)
@@ -290,13 +292,14 @@ namespace STL2BIN
 
             //Change array dimensions, here it is assumed 99 vertices
             vertexCoords = new double[unchecked(MAXFCT * 3 + -1 + 1)];
+            StreamReader ReadFile = null;
 
             try
             {
                 var Infile = new FileInfo(Filename);
                 var FileLength = Infile.Length;
 
-                var ReadFile = Infile.OpenText();
+                ReadFile = Infile.OpenText();
                 long byteCounter = 0;
                 int LastProgressValue = -1;
                 do
@@ -345,25 +348,25 @@ namespace STL2BIN
                                 LineFields = ReadFile.ReadLine();
                                 byteCounter = unchecked(byteCounter + LineFields.Length);
                                 Tokens = GetFields(LineFields);
-                                vertexCoords[unchecked(counter * 3)] = Conversions.ToDouble(Tokens[1]);
-                                vertexCoords[unchecked(counter * 3 + 1)] = Conversions.ToDouble(Tokens[2]);
-                                vertexCoords[unchecked(counter * 3 + 2)] = Conversions.ToDouble(Tokens[3]);
+                                vertexCoords[unchecked(counter * 3)] = double.Parse(Tokens[1], CultureInfo.InvariantCulture);
+                                vertexCoords[unchecked(counter * 3 + 1)] = double.Parse(Tokens[2], CultureInfo.InvariantCulture);
+                                vertexCoords[unchecked(counter * 3 + 2)] = double.Parse(Tokens[3], CultureInfo.InvariantCulture);
                                 counter = unchecked(counter + 1);
 
                                 LineFields = ReadFile.ReadLine();
                                 byteCounter = unchecked(byteCounter + LineFields.Length);
                                 Tokens = GetFields(LineFields);
-                                vertexCoords[unchecked(counter * 3)] = Conversions.ToDouble(Tokens[1]);
-                                vertexCoords[unchecked(counter * 3 + 1)] = Conversions.ToDouble(Tokens[2]);
-                                vertexCoords[unchecked(counter * 3 + 2)] = Conversions.ToDouble(Tokens[3]);
+                                vertexCoords[unchecked(counter * 3)] = double.Parse(Tokens[1], CultureInfo.InvariantCulture);
+                                vertexCoords[unchecked(counter * 3 + 1)] = double.Parse(Tokens[2], CultureInfo.InvariantCulture);
+                                vertexCoords[unchecked(counter * 3 + 2)] = double.Parse(Tokens[3], CultureInfo.InvariantCulture);
                                 counter = unchecked(counter + 1);
 
                                 LineFields = ReadFile.ReadLine();
                                 byteCounter = unchecked(byteCounter + LineFields.Length);
                                 Tokens = GetFields(LineFields);
-                                vertexCoords[unchecked(counter * 3)] = Conversions.ToDouble(Tokens[1]);
-                                vertexCoords[unchecked(counter * 3 + 1)] = Conversions.ToDouble(Tokens[2]);
-                                vertexCoords[unchecked(counter * 3 + 2)] = Conversions.ToDouble(Tokens[3]);
+                                vertexCoords[unchecked(counter * 3)] = double.Parse(Tokens[1], CultureInfo.InvariantCulture);
+                                vertexCoords[unchecked(counter * 3 + 1)] = double.Parse(Tokens[2], CultureInfo.InvariantCulture);
+                                vertexCoords[unchecked(counter * 3 + 2)] = double.Parse(Tokens[3], CultureInfo.InvariantCulture);
                                 counter = unchecked(counter + 1);
                             }
                         }
@@ -379,6 +382,9 @@ namespace STL2BIN
             }
             catch(Exception e)
             {
+                if (ReadFile != null)
+                    ReadFile.Close();
+
                 return false;
             }
         }

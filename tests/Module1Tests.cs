@@ -14,6 +14,7 @@ namespace STL2BIN.Tests
             + " facet normal 0 0 1\n  outer loop\n   vertex 1.5 2 2.5\n   vertex 3 3.5 4\n   vertex 4.5 5 5.5\n  endloop\n endfacet\nendsolid t\n";
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private string locale;
 
         public Module1Tests()
         {
@@ -49,6 +50,8 @@ namespace STL2BIN.Tests
                 RedirectStandardOutput = true,
                 WorkingDirectory = dir
             };
+            if (locale != null)
+                start.EnvironmentVariables["LC_ALL"] = locale;
             using (var process = Process.Start(start))
             {
                 var output = process.StandardOutput.ReadToEnd();
@@ -63,9 +66,12 @@ namespace STL2BIN.Tests
             return Run("in.stl", output);
         }
 
-        [Fact]
-        public void Converts_ascii_mesh_to_binary_records()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("de_DE.UTF-8")]
+        public void Converts_ascii_mesh_to_binary_records(string userLocale)
         {
+            locale = userLocale;
             Assert.Contains("Successfully converted to binary file :-)", Convert(TwoFacets));
 
             var bytes = File.ReadAllBytes(Path.Combine(dir, "out.stl"));
@@ -83,10 +89,15 @@ namespace STL2BIN.Tests
             }
         }
 
-        [Fact]
-        public void Reads_back_binary_file_the_program_wrote()
+        [Theory]
+        [InlineData("")]
+        [InlineData("é")]
+        public void Reads_back_binary_file_the_program_wrote(string headerText)
         {
             Convert(TwoFacets);
+            var bytes = File.ReadAllBytes(Path.Combine(dir, "out.stl"));
+            Encoding.UTF8.GetBytes(headerText).CopyTo(bytes, 10);
+            File.WriteAllBytes(Path.Combine(dir, "out.stl"), bytes);
             var coords = new double[] { };
             var indices = new int[] { };
 

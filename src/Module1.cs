@@ -24,12 +24,12 @@ namespace STL2BIN
         [STAThread()]
         public static void Main()
         {
-            string LineFields, TempArgument;
+            string LineFields, InputFilename;
 
             try
             {
                 // Get Parameters
-                TempArgument = Environment.GetCommandLineArgs()[1];
+                InputFilename = Environment.GetCommandLineArgs()[1];
                 var OutputFilename = Environment.GetCommandLineArgs()[2];
 
                 Console.WriteLine("");
@@ -39,7 +39,7 @@ namespace STL2BIN
                 Console.WriteLine("");
 
                 // Check input file
-                if (!File.Exists(TempArgument))
+                if (!File.Exists(InputFilename))
                 {
                     Console.WriteLine("Input file cannot be found");
                     Console.WriteLine(">>> Conversion aborted <<<");
@@ -53,7 +53,7 @@ namespace STL2BIN
 
                 // Check input file type by looking in first two lines
 
-                var ReadFile = new StreamReader(TempArgument);
+                var ReadFile = new StreamReader(InputFilename);
 
                 // The second line is tested, not the first, because in a text mesh the line after
                 // the header starts the first facet.
@@ -70,7 +70,7 @@ namespace STL2BIN
                     var dArray = new double[] { };
                     // dArray is replaced by the reader through ref, so the empty initial array is
                     // never written out.
-                    if (ReadSTLASCIIFile(Conversions.ToString(TempArgument), ref dArray))
+                    if (ReadSTLASCIIFile(Conversions.ToString(InputFilename), ref dArray))
                     {
                         // Write binary output file
                         if (!WriteSTLBinaryFile(Conversions.ToString(OutputFilename), ref dArray))
@@ -92,7 +92,7 @@ namespace STL2BIN
                 else
                 {
                     // AddObject joins the path and the message as strings here.
-                    Console.WriteLine(Operators.AddObject(TempArgument, " is not a valid ASCII STL file"));
+                    Console.WriteLine(Operators.AddObject(InputFilename, " is not a valid ASCII STL file"));
                     Console.WriteLine(">>> Conversion aborted <<<");
                     Console.WriteLine("-----------------------------------------");
                     Console.WriteLine("");
@@ -112,9 +112,9 @@ namespace STL2BIN
         //*******************************************************************************
         public static bool WriteSTLBinaryFile(string Filename, ref double[] vertexCoords)
         {
-            const float fAn = 0;
-            const float fAbi = 0;
-            const float fAci = 0;
+            const float fn1 = 0;
+            const float fn2 = 0;
+            const float fn3 = 0;
             BinaryWriter bwStl;
             FileStream fsStlOpen = null;
 
@@ -128,7 +128,7 @@ namespace STL2BIN
                 // The header is always 80 characters. BinaryWriter uses UTF-8 by default, so these
                 // ASCII letters take one byte each and the unfilled slots stay '\0', giving
                 // exactly 80 header bytes.
-                var cHeader1 = new char[80];
+                var cHeader = new char[80];
                 new[]
                 {
                     's',
@@ -141,9 +141,9 @@ namespace STL2BIN
                     'a',
                     'r',
                     'y'
-                }.CopyTo(cHeader1, 0);
+                }.CopyTo(cHeader, 0);
 
-                bwStl.Write(cHeader1);
+                bwStl.Write(cHeader);
                 // The triangle count is the number of doubles divided by nine, three corners of x,
                 // y and z each. For example, 27 doubles give 3 triangles, and the loop below reads
                 // indices 0 to 26.
@@ -157,9 +157,9 @@ namespace STL2BIN
                 {
                     // Each record is 50 bytes: a normal of three floats, nine corner floats and
                     // two attribute bytes. The normal is always written as zero.
-                    bwStl.Write(fAn);
-                    bwStl.Write(fAbi);
-                    bwStl.Write(fAci);
+                    bwStl.Write(fn1);
+                    bwStl.Write(fn2);
+                    bwStl.Write(fn3);
                     // The coordinates are narrowed from double to float because the binary format
                     // stores 4-byte singles.
                     bwStl.Write((float)vertexCoords[unchecked(iCount1 * 9)]);
@@ -210,7 +210,7 @@ namespace STL2BIN
 
                 int iLastProgressValue = -1;
 
-                byte[] cHeader2 = brStlTempRead.ReadBytes(80);
+                byte[] bHeader = brStlTempRead.ReadBytes(80);
                 // The triangle count is taken from the file as is. The array sizes above depend on
                 // it.
                 int nNumberSurfaces = brStlTempRead.ReadInt32();

@@ -1,10 +1,8 @@
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Xml.XPath;
 
 namespace STL2BIN
 {
@@ -70,10 +68,10 @@ namespace STL2BIN
                     var dArray = new double[] { };
                     // dArray is replaced by the reader through ref, so the empty initial array is
                     // never written out.
-                    if (ReadSTLASCIIFile(Conversions.ToString(InputFilename), ref dArray))
+                    if (ReadSTLASCIIFile(InputFilename, ref dArray))
                     {
                         // Write binary output file
-                        if (!WriteSTLBinaryFile(Conversions.ToString(OutputFilename), ref dArray))
+                        if (!WriteSTLBinaryFile(OutputFilename, ref dArray))
                         {
                             Console.WriteLine("Cannot write binary file");
                             Console.WriteLine(">>> Conversion aborted <<<");
@@ -152,8 +150,7 @@ namespace STL2BIN
 
                 // With zero triangles the limit is -1 and no records are written. The file then
                 // holds only the header and the count.
-                int limit1 = unchecked((int)nNumberTriangles - 1);
-                for (int iCount1 = 0; iCount1 <= limit1; iCount1++)
+                for (int iCount1 = 0; iCount1 <= unchecked((int)nNumberTriangles - 1); iCount1++)
                 {
                     // Each record is 50 bytes: a normal of three floats, nine corner floats and
                     // two attribute bytes. The normal is always written as zero.
@@ -221,8 +218,7 @@ namespace STL2BIN
                 vertexCoords = new double[unchecked(nNumberSurfaces * 3 * 3 + -1 + 1)];
                 vertexIndices = new int[unchecked(nNumberSurfaces * 3 + -1 + 1)];
 
-                int limit1 = nNumberSurfaces;
-                for (int i = 1; i <= limit1; i++)
+                for (int i = 1; i <= nNumberSurfaces; i++)
                 {
                     int iProgressValue = Conversions.ToInteger(System.Math.Round(unchecked((double)fsStlOpen.Position / (double)fsStlOpen.Length * (double)100)));
                     if (iProgressValue != iLastProgressValue)
@@ -247,9 +243,9 @@ namespace STL2BIN
                     vertexIndices[counter] = unchecked(counter + 1);
                     counter = unchecked(counter + 1);
                     // 3. Vertice
-                    vertexCoords[unchecked(counter * 3)] = (double)(double)brStlTempRead.ReadSingle();
-                    vertexCoords[unchecked(counter * 3 + 1)] = (double)(double)brStlTempRead.ReadSingle();
-                    vertexCoords[unchecked(counter * 3 + 2)] = (double)(double)brStlTempRead.ReadSingle();
+                    vertexCoords[unchecked(counter * 3)] = brStlTempRead.ReadSingle();
+                    vertexCoords[unchecked(counter * 3 + 1)] = brStlTempRead.ReadSingle();
+                    vertexCoords[unchecked(counter * 3 + 2)] = brStlTempRead.ReadSingle();
                     vertexIndices[counter] = unchecked(counter + 1);
                     counter = unchecked(counter + 1);
                     byte AttrByteCount;
@@ -396,13 +392,10 @@ namespace STL2BIN
         {
             //parse the string, sorting out the fields
             var FullString = Strings.Split(InputString, " ");
-            int limit1;
             int counter = 0;
             // count fields, ignore empty ones, they are separators
 
-            limit1 = Information.UBound(FullString, 1);
-
-            for (var i = 0; i <= limit1; i++)
+            for (var i = 0; i <= Information.UBound(FullString, 1); i++)
             {
                 if (Operators.CompareString(FullString[i], "", false) != 0)
                     counter = unchecked(counter + 1);
@@ -414,8 +407,7 @@ namespace STL2BIN
                 var Tokens = new string[unchecked(counter - 1 + 1)];
                 counter = 0;
 
-                int limit2 = Information.UBound(FullString, 1);
-                for (var j = 0; j <= limit2; j++)
+                for (var j = 0; j <= Information.UBound(FullString, 1); j++)
                 {
                     if (Operators.CompareString(FullString[j], "", false) != 0)
                     {

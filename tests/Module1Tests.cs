@@ -89,14 +89,13 @@ namespace STL2BIN.Tests
             }
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("é")]
-        public void Reads_back_binary_file_the_program_wrote(string headerText)
+        [Fact]
+        public void Reads_back_binary_file_the_program_wrote()
         {
             Convert(TwoFacets);
             var bytes = File.ReadAllBytes(Path.Combine(dir, "out.stl"));
-            Encoding.UTF8.GetBytes(headerText).CopyTo(bytes, 10);
+            // A multi-byte character in the header must not shift the triangle count.
+            Encoding.UTF8.GetBytes("é").CopyTo(bytes, 10);
             File.WriteAllBytes(Path.Combine(dir, "out.stl"), bytes);
             var coords = new double[] { };
             var indices = new int[] { };
